@@ -1,0 +1,59 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace RalvaVio;
+
+public class BlackBorderFilter : Filter, IDisposable
+{
+	private unsafe ILTBBPAR* param;
+
+	private void Destroy()
+	{
+		FreeParam();
+		GC.SuppressFinalize(this);
+	}
+
+	private unsafe void FreeParam()
+	{
+		ILTBBPAR* ptr = param;
+		if (ptr != null)
+		{
+			Module1.delete(ptr);
+			param = null;
+		}
+	}
+
+	/// <summary>
+	/// One-bit input gets no target; other depths get a blank image matching the input's geometry
+	/// and format.
+	/// </summary>
+	private protected override XImage createEmptyTarget(XImage ximage)
+	{
+		if (ximage.BitsPerSample == 1)
+		{
+			return null;
+		}
+		return new XImage(ximage.Width, ximage.Height, ximage.HorizontalResolution, ximage.VerticalResolution, ximage.BitsPerSample, ximage.ColorModel);
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	{
+		if (A_0)
+		{
+			FreeParam();
+			GC.SuppressFinalize(this);
+		}
+		else
+		{
+			FreeParam();
+		}
+	}
+
+	public void Dispose()
+	{
+		this.Dispose(A_0: true);
+		GC.SuppressFinalize(this);
+	}
+}

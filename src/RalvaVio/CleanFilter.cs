@@ -1,0 +1,89 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace RalvaVio;
+
+public class CleanFilter : Filter, IDisposable
+{
+	/// <summary>
+	/// Value 2 is not defined here.
+	/// </summary>
+	public enum FilterColor
+	{
+		FilterColorMedian = 0,
+		FilterColorAverage = 1,
+		FilterColorMinMax = 3
+	}
+
+	public enum FilterBW
+	{
+		FilterBWBlack = 0,
+		FilterBWWhite = 1,
+		FilterBWWhiteBlack = 2
+	}
+
+	private unsafe bn* param;
+
+	private void Destroy()
+	{
+		FreeParam();
+		GC.SuppressFinalize(this);
+	}
+
+	private unsafe void FreeParam()
+	{
+		bn* ptr = param;
+		if (ptr != null)
+		{
+			Module1.delete(ptr);
+			param = null;
+		}
+	}
+
+	/// <summary>
+	/// Stored as the first int field of the native settings; the getter casts without checking, so
+	/// a value outside the enum comes back as is.
+	/// </summary>
+	public unsafe FilterBW BW
+	{
+		get
+		{
+			return (FilterBW)(*(int*)param);
+		}
+		set
+		{
+			*(int*)param = (int)value;
+		}
+	}
+
+	private protected override XImage createEmptyTarget(XImage ximage)
+	{
+		// Only 24-bit input gets a preallocated target; every other depth returns null.
+		if (ximage.BitsPerSample == 24)
+		{
+			return new XImage(ximage.Width, ximage.Height, ximage.HorizontalResolution, ximage.VerticalResolution, ximage.BitsPerSample, ximage.ColorModel);
+		}
+		return null;
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	{
+		if (A_0)
+		{
+			FreeParam();
+			GC.SuppressFinalize(this);
+		}
+		else
+		{
+			FreeParam();
+		}
+	}
+
+	public void Dispose()
+	{
+		this.Dispose(A_0: true);
+		GC.SuppressFinalize(this);
+	}
+}

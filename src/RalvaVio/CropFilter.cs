@@ -1,0 +1,79 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace RalvaVio;
+
+public class CropFilter : Filter, IDisposable
+{
+	public enum Inversion
+	{
+		False = 0,
+		True = 1,
+		AutoDetect = 2
+	}
+
+	private unsafe bm* param;
+
+	private unsafe tagRECT* rcCrop;
+
+	private void Destroy()
+	{
+		FreeParam();
+		GC.SuppressFinalize(this);
+	}
+
+	/// <summary>
+	/// Both native blocks are freed on their own, so one being null never skips the other.
+	/// </summary>
+	private unsafe void FreeParam()
+	{
+		bm* ptr = param;
+		if (ptr != null)
+		{
+			Module1.delete(ptr);
+			param = null;
+		}
+		tagRECT* ptr2 = rcCrop;
+		if (ptr2 != null)
+		{
+			Module1.delete(ptr2);
+			rcCrop = null;
+		}
+	}
+
+	/// <summary>
+	/// Maps to the first int field of the native crop settings.
+	/// </summary>
+	public unsafe int MinWeight
+	{
+		get
+		{
+			return *(int*)param;
+		}
+		set
+		{
+			*(int*)param = value;
+		}
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	{
+		if (A_0)
+		{
+			FreeParam();
+			GC.SuppressFinalize(this);
+		}
+		else
+		{
+			FreeParam();
+		}
+	}
+
+	public void Dispose()
+	{
+		this.Dispose(A_0: true);
+		GC.SuppressFinalize(this);
+	}
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace RalvaVio;
+
+public partial class DecodeParam:IDisposable
+{
+	/// <summary>
+	/// Native decoding settings; the first 16-bit field holds the page number.
+	/// </summary>
+	private unsafe ILTDECODINGPAR* param;
+	public unsafe DecodeParam(int page)
+	{
+		initParam();
+		// Pages above 65534 are stored as 65534 so the value fits the 16-bit field, e.g. 70000
+		// becomes 65534.
+		int num = ((page < 65534) ? page : 65534);
+		*(ushort*)param = (ushort)num;
+	}
+
+	public DecodeParam()
+	{
+		initParam();
+	}
+
+	public unsafe int PageNumber
+	{
+		get
+		{
+			return *(ushort*)param;
+		}
+		set
+		{
+			// Same clamp as the constructor.
+			int num = ((value < 65534) ? value : 65534);
+			*(ushort*)param = (ushort)num;
+		}
+	}
+
+	internal unsafe ILTDECODINGPAR* Parameter => param;
+
+	private void Destroy()
+	{
+		FreeParam();
+		GC.SuppressFinalize(this);
+	}
+
+	private unsafe void FreeParam()
+	{
+		ILTDECODINGPAR* ptr = param;
+		// Nulling after delete makes a second Dispose a no-op.
+		if (ptr != null)
+		{
+			Module1.delete(ptr);
+			param = null;
+		}
+	}
+
+	private unsafe void SetPageNum(int page)
+	{
+		int num = ((page < 65534) ? page : 65534);
+		*(ushort*)param = (ushort)num;
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	{
+		if (A_0)
+		{
+			FreeParam();
+			GC.SuppressFinalize(this);
+		}
+		else
+		{
+			FreeParam();
+		}
+	}
+
+	public void Dispose()
+	{
+		this.Dispose(A_0: true);
+		GC.SuppressFinalize(this);
+	}
+}

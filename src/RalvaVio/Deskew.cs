@@ -1,0 +1,80 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace RalvaVio;
+
+public class Deskew : Filter, IDisposable
+{
+	private unsafe ILTDESKEWPAR* param;
+
+	private void Destroy()
+	{
+		FreeParam();
+		GC.SuppressFinalize(this);
+	}
+
+	private unsafe void FreeParam()
+	{
+		ILTDESKEWPAR* ptr = param;
+		if (ptr != null)
+		{
+			Module1.delete(ptr);
+			param = null;
+		}
+	}
+
+	/// <summary>
+	/// Maps to the first int field of the native deskew settings.
+	/// </summary>
+	public unsafe int MaxAngle
+	{
+		get
+		{
+			return *(int*)param;
+		}
+		set
+		{
+			*(int*)param = value;
+		}
+	}
+
+	/// <summary>
+	/// Passes the native settings straight to the engine as the deskew filter type.
+	/// </summary>
+	private protected override unsafe int processIntern(ILTIMAGE** pOutImage, ILTIMAGE* pInpImage)
+	{
+		return Module1.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ilt_deskew, param);
+	}
+
+	private protected override XImage createEmptyTarget(XImage ximage)
+	{
+		// One-bit images get no preallocated target.
+		if (ximage.BitsPerSample == 1)
+		{
+			return null;
+		}
+		// Other depths get a blank image with the same size, resolution, depth and colour model.
+		return new XImage(ximage.Width, ximage.Height, ximage.HorizontalResolution, ximage.VerticalResolution, ximage.BitsPerSample, ximage.ColorModel);
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	{
+		if (A_0)
+		{
+			FreeParam();
+			GC.SuppressFinalize(this);
+		}
+		else
+		{
+			FreeParam();
+		}
+	}
+
+	public void Dispose()
+	{
+		this.Dispose(A_0: true);
+		GC.SuppressFinalize(this);
+	}
+}

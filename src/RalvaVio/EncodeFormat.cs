@@ -1,0 +1,54 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace RalvaVio;
+
+/// <summary>
+/// Base for output formats; each owns one native encoding settings block.
+/// </summary>
+public abstract class EncodeFormat : IDisposable
+{
+	private int iFormat;
+
+	private unsafe ILTENCODINGPAR* param;
+
+	internal int Format => iFormat;
+
+	private void Destroy()
+	{
+		FreeParam();
+		GC.SuppressFinalize(this);
+	}
+
+	private unsafe void FreeParam()
+	{
+		ILTENCODINGPAR* ptr = param;
+		// The null check and reset let Dispose run more than once without a double delete.
+		if (ptr != null)
+		{
+			Module1.delete(ptr);
+			param = null;
+		}
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	{
+		if (A_0)
+		{
+			FreeParam();
+			GC.SuppressFinalize(this);
+		}
+		else
+		{
+			FreeParam();
+		}
+	}
+
+	public void Dispose()
+	{
+		this.Dispose(A_0: true);
+		GC.SuppressFinalize(this);
+	}
+}

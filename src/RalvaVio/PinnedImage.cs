@@ -1,0 +1,55 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace RalvaVio;
+
+/// <summary>
+/// Pins the image data so the collector cannot move it while native code holds its address.
+/// </summary>
+internal class PinnedImage:IDisposable
+{
+	private GCHandle HandleToImage;
+
+	public PinnedImage(IXImage image)
+	{
+		HandleToImage = GCHandle.Alloc(image.InternalData, GCHandleType.Pinned);
+	}
+
+	private void Destroy()
+	{
+		FreeHandle();
+		GC.SuppressFinalize(this);
+	}
+
+	/// <summary>
+	/// IsAllocated guards against freeing twice when Dispose repeats.
+	/// </summary>
+	private void FreeHandle()
+	{
+		if (HandleToImage.IsAllocated)
+		{
+			HandleToImage.Free();
+		}
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	{
+		if (A_0)
+		{
+			FreeHandle();
+			GC.SuppressFinalize(this);
+		}
+		else
+		{
+			FreeHandle();
+		}
+	}
+
+	public void Dispose()
+	{
+		this.Dispose(A_0: true);
+		GC.SuppressFinalize(this);
+	}
+}

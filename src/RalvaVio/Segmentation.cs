@@ -1,0 +1,76 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace RalvaVio;
+
+public class Segmentation : Filter, IDisposable
+{
+	public enum Inversion
+	{
+		False = 0,
+		True = 1,
+		AutoDetect = 2
+	}
+
+	public enum Methods
+	{
+		LuminosityHist = 0,
+		RedHist = 1,
+		BlueHist = 2,
+		GreenHist = 3
+	}
+
+	private unsafe ILTSEGPAR* param;
+
+	private void Destroy()
+	{
+		FreeParam();
+		GC.SuppressFinalize(this);
+	}
+
+	private unsafe void FreeParam()
+	{
+		ILTSEGPAR* ptr = param;
+		if (ptr != null)
+		{
+			Module1.delete(ptr);
+			param = null;
+		}
+	}
+
+	/// <summary>
+	/// Stored as the first int field; the getter casts without range checking.
+	/// </summary>
+	public unsafe Methods Method
+	{
+		get
+		{
+			return (Methods)(*(int*)param);
+		}
+		set
+		{
+			*(int*)param = (int)value;
+		}
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	{
+		if (A_0)
+		{
+			FreeParam();
+			GC.SuppressFinalize(this);
+		}
+		else
+		{
+			FreeParam();
+		}
+	}
+
+	public void Dispose()
+	{
+		this.Dispose(A_0: true);
+		GC.SuppressFinalize(this);
+	}
+}

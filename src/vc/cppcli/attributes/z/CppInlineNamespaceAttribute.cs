@@ -1,0 +1,16 @@
+using System;
+using System.Reflection;
+
+namespace vc.cppcli.attributes.z
+{
+    /// <summary>
+    /// Same empty attribute, distinct only by namespace; the argument is ignored.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    internal class CppInlineNamespaceAttribute : Attribute
+    {
+        public CppInlineNamespaceAttribute(string A_0)
+        {
+        }
+    }
+}
