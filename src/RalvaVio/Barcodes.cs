@@ -161,7 +161,7 @@ namespace RalvaVio
             {
                 if (pbcGeneralParam != null)
             {
-                    Module1.delete((void*)pbcGeneralParam);
+                    NativeMethods.delete((void*)pbcGeneralParam);
                     pbcGeneralParam = null;
                 }
             }

@@ -8,6 +8,14 @@ public class BlackBorderFilter : Filter, IDisposable
 {
 	private unsafe ILTBBPAR* param;
 
+	/// <summary>
+	/// Allocates the native black border settings.
+	/// </summary>
+	public unsafe BlackBorderFilter()
+	{
+		param = (ILTBBPAR*)NativeMethods.@new((uint)sizeof(ILTBBPAR));
+	}
+
 	private void Destroy()
 	{
 		FreeParam();
@@ -19,9 +27,17 @@ public class BlackBorderFilter : Filter, IDisposable
 		ILTBBPAR* ptr = param;
 		if (ptr != null)
 		{
-			Module1.delete(ptr);
+			NativeMethods.delete(ptr);
 			param = null;
 		}
+	}
+
+	/// <summary>
+	/// Passes the native settings to the engine as the black border filter type.
+	/// </summary>
+	private protected override unsafe int processIntern(ILTIMAGE** pOutImage, ILTIMAGE* pInpImage)
+	{
+		return NativeMethods.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ILTFILT_BLACKBORDER, param);
 	}
 
 	/// <summary>

@@ -25,6 +25,15 @@ public class CleanFilter : Filter, IDisposable
 
 	private unsafe bn* param;
 
+	/// <summary>
+	/// Allocates the native clean settings; BW starts at FilterBWBlack.
+	/// </summary>
+	public unsafe CleanFilter()
+	{
+		param = (bn*)NativeMethods.@new((uint)sizeof(bn));
+		BW = FilterBW.FilterBWBlack;
+	}
+
 	private void Destroy()
 	{
 		FreeParam();
@@ -36,7 +45,7 @@ public class CleanFilter : Filter, IDisposable
 		bn* ptr = param;
 		if (ptr != null)
 		{
-			Module1.delete(ptr);
+			NativeMethods.delete(ptr);
 			param = null;
 		}
 	}
@@ -55,6 +64,14 @@ public class CleanFilter : Filter, IDisposable
 		{
 			*(int*)param = (int)value;
 		}
+	}
+
+	/// <summary>
+	/// Passes the native settings to the engine as the clean filter type.
+	/// </summary>
+	private protected override unsafe int processIntern(ILTIMAGE** pOutImage, ILTIMAGE* pInpImage)
+	{
+		return NativeMethods.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ILTFILT_CLEAN, param);
 	}
 
 	private protected override XImage createEmptyTarget(XImage ximage)

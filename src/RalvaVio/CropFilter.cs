@@ -17,6 +17,18 @@ public class CropFilter : Filter, IDisposable
 
 	private unsafe tagRECT* rcCrop;
 
+	/// <summary>
+	/// Allocates the native crop settings and the rectangle the engine reports the crop in;
+	/// MinWeight starts at 1.
+	/// </summary>
+	public unsafe CropFilter()
+	{
+		param = (bm*)NativeMethods.@new((uint)sizeof(bm));
+		rcCrop = (tagRECT*)NativeMethods.@new((uint)sizeof(tagRECT));
+		param->Crop = rcCrop;
+		MinWeight = 1;
+	}
+
 	private void Destroy()
 	{
 		FreeParam();
@@ -31,13 +43,13 @@ public class CropFilter : Filter, IDisposable
 		bm* ptr = param;
 		if (ptr != null)
 		{
-			Module1.delete(ptr);
+			NativeMethods.delete(ptr);
 			param = null;
 		}
 		tagRECT* ptr2 = rcCrop;
 		if (ptr2 != null)
 		{
-			Module1.delete(ptr2);
+			NativeMethods.delete(ptr2);
 			rcCrop = null;
 		}
 	}
@@ -55,6 +67,14 @@ public class CropFilter : Filter, IDisposable
 		{
 			*(int*)param = value;
 		}
+	}
+
+	/// <summary>
+	/// Passes the native settings to the engine as the crop filter type.
+	/// </summary>
+	private protected override unsafe int processIntern(ILTIMAGE** pOutImage, ILTIMAGE* pInpImage)
+	{
+		return NativeMethods.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ILTFILT_CROP, param);
 	}
 
 	[HandleProcessCorruptedStateExceptions]

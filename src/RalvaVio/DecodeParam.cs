@@ -52,7 +52,7 @@ public partial class DecodeParam:IDisposable
 		// Nulling after delete makes a second Dispose a no-op.
 		if (ptr != null)
 		{
-			Module1.delete(ptr);
+			NativeMethods.delete(ptr);
 			param = null;
 		}
 	}

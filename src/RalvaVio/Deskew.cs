@@ -8,6 +8,15 @@ public class Deskew : Filter, IDisposable
 {
 	private unsafe ILTDESKEWPAR* param;
 
+	/// <summary>
+	/// Allocates the native deskew settings; MaxAngle starts at 10 degrees.
+	/// </summary>
+	public unsafe Deskew()
+	{
+		param = (ILTDESKEWPAR*)NativeMethods.@new((uint)sizeof(ILTDESKEWPAR));
+		MaxAngle = 10;
+	}
+
 	private void Destroy()
 	{
 		FreeParam();
@@ -19,7 +28,7 @@ public class Deskew : Filter, IDisposable
 		ILTDESKEWPAR* ptr = param;
 		if (ptr != null)
 		{
-			Module1.delete(ptr);
+			NativeMethods.delete(ptr);
 			param = null;
 		}
 	}
@@ -44,7 +53,7 @@ public class Deskew : Filter, IDisposable
 	/// </summary>
 	private protected override unsafe int processIntern(ILTIMAGE** pOutImage, ILTIMAGE* pInpImage)
 	{
-		return Module1.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ilt_deskew, param);
+		return NativeMethods.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ilt_deskew, param);
 	}
 
 	private protected override XImage createEmptyTarget(XImage ximage)

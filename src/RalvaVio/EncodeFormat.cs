@@ -15,6 +15,20 @@ public abstract class EncodeFormat : IDisposable
 
 	internal int Format => iFormat;
 
+	/// <summary>
+	/// The native encoding settings; their first int is the quality or the compression.
+	/// </summary>
+	internal unsafe ILTENCODINGPAR* Parameter => param;
+
+	/// <summary>
+	/// Format ids: 1 TIFF, 2 BMP, 3 PNG, 4 JPEG, 6 DIB, 10 JPEG 2000.
+	/// </summary>
+	private protected unsafe EncodeFormat(int format)
+	{
+		iFormat = format;
+		param = (ILTENCODINGPAR*)NativeMethods.@new((uint)sizeof(ILTENCODINGPAR));
+	}
+
 	private void Destroy()
 	{
 		FreeParam();
@@ -27,7 +41,7 @@ public abstract class EncodeFormat : IDisposable
 		// The null check and reset let Dispose run more than once without a double delete.
 		if (ptr != null)
 		{
-			Module1.delete(ptr);
+			NativeMethods.delete(ptr);
 			param = null;
 		}
 	}

@@ -15,6 +15,22 @@ namespace RalvaVio
             CompressionJpeg7 = 10
         }
         
+        /// <summary>
+        /// Uses fax 4 as the compression when none is given.
+        /// </summary>
+        unsafe public EncodeTiff() : base(1)
+        {
+            try
+            {
+                *(int*)Parameter = (int)Compression.CompressionFax4;
+            }
+            catch
+            {
+                Dispose(true);
+                throw;
+            }
+        }
+
         unsafe public Compression CompressionType
         {
             get 

@@ -16,6 +16,11 @@ internal class PinnedImage:IDisposable
 		HandleToImage = GCHandle.Alloc(image.InternalData, GCHandleType.Pinned);
 	}
 
+	/// <summary>
+	/// The pinned block, valid until Dispose.
+	/// </summary>
+	public unsafe ILTIMAGE* Image => (ILTIMAGE*)HandleToImage.AddrOfPinnedObject();
+
 	private void Destroy()
 	{
 		FreeHandle();

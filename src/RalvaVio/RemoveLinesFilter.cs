@@ -22,6 +22,18 @@ namespace RalvaVio
 
         #region constructor, destructor
 
+        /// <summary>
+        /// Allocates the native config block; MinLength starts at 100 pixels.
+        /// </summary>
+        public RemoveLinesFilter()
+        {
+            unsafe
+            {
+                param = (ILTVERTLINESCONFIG*)NativeMethods.@new((uint)sizeof(ILTVERTLINESCONFIG));
+            }
+            MinLength = 100;
+        }
+
         protected virtual unsafe void Dispose(bool disposing)
         {
             if (disposing)
@@ -56,7 +68,7 @@ namespace RalvaVio
             {
                 if (param != null)
                 {
-                    ImagFunctions.delete(param);
+                    NativeMethods.delete(param);
                     // Nulling lets destructor run again without effect, so a second Dispose or a
                     // later finalizer never frees the block twice.
                     param = null;
@@ -104,7 +116,7 @@ namespace RalvaVio
         {
             int x, h;
             // param carries MinLength to the native filter.
-            x = ImagFunctions.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ILT_FILTERVERTLINES, param);
+            x = NativeMethods.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ILT_FILTERVERTLINES, param);
             // Only out-of-memory is translated; every other native result, including success, is
             // returned unchanged.
             if (x == ILT_NO_MEMORY)

@@ -23,6 +23,15 @@ public class Segmentation : Filter, IDisposable
 
 	private unsafe ILTSEGPAR* param;
 
+	/// <summary>
+	/// Allocates the native segmentation settings; Method starts at LuminosityHist.
+	/// </summary>
+	public unsafe Segmentation()
+	{
+		param = (ILTSEGPAR*)NativeMethods.@new((uint)sizeof(ILTSEGPAR));
+		Method = Methods.LuminosityHist;
+	}
+
 	private void Destroy()
 	{
 		FreeParam();
@@ -34,7 +43,7 @@ public class Segmentation : Filter, IDisposable
 		ILTSEGPAR* ptr = param;
 		if (ptr != null)
 		{
-			Module1.delete(ptr);
+			NativeMethods.delete(ptr);
 			param = null;
 		}
 	}
@@ -52,6 +61,14 @@ public class Segmentation : Filter, IDisposable
 		{
 			*(int*)param = (int)value;
 		}
+	}
+
+	/// <summary>
+	/// Passes the native settings to the engine as the segmentation filter type.
+	/// </summary>
+	private protected override unsafe int processIntern(ILTIMAGE** pOutImage, ILTIMAGE* pInpImage)
+	{
+		return NativeMethods.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ILTFILT_SEGMENTATION, param);
 	}
 
 	[HandleProcessCorruptedStateExceptions]

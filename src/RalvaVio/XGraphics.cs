@@ -25,7 +25,7 @@ namespace RalvaVio
             ILTDRAWOPTIONS* ptr = this.pDrawOptions;
             if (ptr != null)
             {
-                AllocationRoutines.delete((void*)ptr);
+                NativeMethods.delete((void*)ptr);
                 // Clearing the pointer makes a second Dispose a no-op instead of freeing the block
                 // twice.
                 this.pDrawOptions = null;

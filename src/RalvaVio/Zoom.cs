@@ -250,6 +250,15 @@ namespace RalvaVio
 			set { verticalResolution=value; }
 		}
 
+		unsafe private protected override int 
+			processIntern(ILTIMAGE **pOutImage, ILTIMAGE *pInpImage)
+		{
+			// Without a prepared target the size comes from the factors, so they carry the dpi
+			// ratio as createEmptyTarget's do.
+			return processInternZoom(pOutImage, pInpImage, (int)(ZoomX * (uint)horizontalResolution), (int)((uint)pInpImage->HorizontalResolution * ZoomDivX),
+				(int)(ZoomY * (uint)verticalResolution), (int)((uint)pInpImage->VerticalResolution * ZoomDivY));
+		}
+
 		private protected override XImage createEmptyTarget(XImage ximage)
 		{
 			// The ratio combines the zoom with target over source dpi; for example, 1/1 from 300
