@@ -106,20 +106,21 @@ public static unsafe partial class NativeMethods
 
     /// <summary>
     /// Factors zoomX / zoomDivX and zoomY / zoomDivY; with a zero divisor zoomX and zoomY are the
-    /// size in pixels. A prepared target gives the size itself. Resolutions scale with the size.
+    /// size in pixels. A prepared target gives the size itself. Resolutions scale by the factors (or the size).
     /// Interpolation 0 is nearest, 1 bilinear, 2 bicubic.
     /// </summary>
     public static int IL_ZoomEx(ILTIMAGE** pOut, ILTIMAGE* pIn, int zoomX, int zoomDivX, int zoomY, int zoomDivY, int interpolation)
     {
+        bool factors = zoomDivX != 0 && zoomDivY != 0;
         int w, h;
         if (*pOut != null) { w = (*pOut)->Width; h = (*pOut)->Height; }
-        else if (zoomDivX != 0 && zoomDivY != 0) { w = (int)((long)pIn->Width * zoomX / zoomDivX); h = (int)((long)pIn->Height * zoomY / zoomDivY); }
+        else if (factors) { w = (int)((long)pIn->Width * zoomX / zoomDivX); h = (int)((long)pIn->Height * zoomY / zoomDivY); }
         else { w = zoomX; h = zoomY; }
         w = Math.Max(1, w);
         h = Math.Max(1, h);
         ILTIMAGE* p = interpolation == 0 ? Filters.ZoomNearest(pIn, w, h) : Filters.ZoomSmooth(pIn, w, h, interpolation == 2);
-        p->HorizontalResolution = (int)Math.Round((double)pIn->HorizontalResolution * w / pIn->Width);
-        p->VerticalResolution = (int)Math.Round((double)pIn->VerticalResolution * h / pIn->Height);
+        p->HorizontalResolution = (int)Math.Round(factors ? (double)pIn->HorizontalResolution * zoomX / zoomDivX : (double)pIn->HorizontalResolution * w / pIn->Width);
+        p->VerticalResolution = (int)Math.Round(factors ? (double)pIn->VerticalResolution * zoomY / zoomDivY : (double)pIn->VerticalResolution * h / pIn->Height);
         return Img.Deliver(pOut, p);
     }
 
