@@ -80,4 +80,76 @@ public class RecognitionTests
         inside.Recognize(new XImage(Pages.Blank(300, 200, Color.White)));
         Assert.Equal(0, inside.Count);
     }
+
+    /// <summary>At 200 dpi: Patch 2 (WNNW) upright at (100, 100), Patch T (NWNW) lying at (300, 600).</summary>
+    static XImage PatchPage() => new XImage(Pages.Draw(1000, 1000, g =>
+    {
+        int x = 100, y = 600;
+        foreach (int w in new[] { 40, 16, 16, 40 }) { g.FillRectangle(Brushes.Black, x, 100, w, 300); x += w + 16; }
+        foreach (int w in new[] { 16, 40, 16, 40 }) { g.FillRectangle(Brushes.Black, 300, y, 400, w); y += w + 16; }
+        Pages.Text(g, 1000, 3, 850);
+    }));
+
+    [Fact]
+    public void Patchcodes_finds_patch_types_in_their_orientation()
+    {
+        XImage page = PatchPage();
+        Patchcodes all = new Patchcodes();
+        all.Recognize(page);
+        Assert.Equal(2, all.Count);
+        all.SetActivePatchcode(1);
+        Assert.Equal(Patchcodes.PCType.TypeT, all.Type);
+        Assert.Equal(Patchcodes.Orientations.Up2Down, all.Orientation);
+        Assert.Equal(Patchcodes.Results.OK, all.Result);
+        Assert.Equal(new Rectangle(300, 600, 400, 160), all.Location);
+        all.SetActivePatchcode(0);
+        Assert.Equal(Patchcodes.PCType.TypeII, all.Type);
+        Assert.Equal(Patchcodes.Orientations.Left2Right, all.Orientation);
+        Assert.Equal(new Rectangle(100, 100, 160, 300), all.Location);
+
+        Patchcodes some = new Patchcodes(Patchcodes.Orientations.Up2Down);
+        some.Recognize(page);
+        Assert.Equal(1, some.Count);
+        some.SearchOrientation = Patchcodes.Orientations.All;
+        some.AddType(Patchcodes.PCType.TypeII);
+        some.Recognize(page);
+        Assert.Equal(Patchcodes.PCType.TypeII, some.Type);
+        some.AddType(Patchcodes.PCType.TypeT);
+        some.AddRectangle(new Rectangle(250, 550, 500, 300));
+        some.Recognize(page);
+        Assert.Equal(Patchcodes.PCType.TypeT, some.Type);
+        Assert.Equal(1, some.Count);
+        some.Recognize(new XImage(Pages.Draw(600, 400, g => Pages.Text(g, 600, 8))));
+        Assert.Equal(0, some.Count);
+    }
+
+    [Fact]
+    public void Blank_tells_empty_pages_and_the_paper_colour()
+    {
+        Random random = new Random(1);
+        Bitmap noise = Pages.Blank(800, 600, Color.White);
+        for (int i = 0; i < 300; i++) noise.SetPixel(random.Next(800), random.Next(600), Color.Black);
+        Blank blank = new Blank();
+        blank.Recognize(new XImage(noise));
+        Assert.True(blank.IsEmpty);
+        Assert.Equal(255, blank.PaperColor);
+        using (Graphics g = Graphics.FromImage(noise)) Pages.Text(g, 800, 1, 300);
+        blank.Recognize(new XImage(noise));
+        Assert.False(blank.IsEmpty);
+        blank.AddRectangle(new Rectangle(0, 0, 800, 250));
+        blank.Recognize(new XImage(noise));
+        Assert.True(blank.IsEmpty);
+
+        Blank gray = new Blank();
+        gray.Recognize(new XImage(Pages.Blank(400, 300, Color.FromArgb(215, 215, 215))));
+        Assert.True(gray.IsEmpty);
+        Assert.Equal(215, gray.PaperColor);
+        gray.Tolerance = 10;
+        gray.Recognize(new XImage(Pages.Draw(400, 300, g => { g.Clear(Color.FromArgb(215, 215, 215)); g.FillRectangle(Brushes.LightGray, 90, 90, 30, 30); g.DrawLine(Pens.Gray, 0, 150, 120, 190); })));
+        Assert.True(gray.IsEmpty);
+        gray.Tolerance = 1;
+        gray.Snakes = false;
+        gray.Recognize(new XImage(Pages.Draw(400, 300, g => { g.Clear(Color.FromArgb(215, 215, 215)); g.DrawLine(Pens.Gray, 0, 150, 120, 190); })));
+        Assert.False(gray.IsEmpty);
+    }
 }
