@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Drawing;
 
 namespace RalvaVio
@@ -27,6 +28,20 @@ namespace RalvaVio
         }
 
         /// <summary>
+        /// The Rectangles of a list as native rectangles.
+        /// </summary>
+        internal static tagRECT[] ToRects(ArrayList rectangles)
+        {
+            tagRECT[] rects = new tagRECT[rectangles.Count];
+            for (int i = 0; i < rects.Length; i++)
+            {
+                Rectangle r = (Rectangle)rectangles[i];
+                rects[i] = new tagRECT { left = r.Left, top = r.Top, right = r.Right, bottom = r.Bottom };
+            }
+            return rects;
+        }
+
+        /// <summary>
         /// Hands the types (with their flags), the rectangles and the options to the native
         /// recognizer and keeps what it finds; earlier results are dropped.
         /// </summary>
@@ -38,12 +53,7 @@ namespace RalvaVio
                 types[2 * i] = (int)((BcParam)bcParamArray[i]).type;
                 types[2 * i + 1] = (int)((BcParam)bcParamArray[i]).flag;
             }
-            tagRECT[] rects = new tagRECT[rectangleArray.Count];
-            for (int i = 0; i < rects.Length; i++)
-            {
-                Rectangle r = (Rectangle)rectangleArray[i];
-                rects[i] = new tagRECT { left = r.Left, top = r.Top, right = r.Right, bottom = r.Bottom };
-            }
+            tagRECT[] rects = ToRects(rectangleArray);
             ILTBCRESULT* results = null;
             int count;
             using (PinnedImage pinned = new PinnedImage(ximage))

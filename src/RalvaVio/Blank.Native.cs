@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 
 namespace RalvaVio
 {
@@ -11,12 +10,7 @@ namespace RalvaVio
         /// </summary>
         private unsafe void tryRecognize(XImage ximage)
         {
-            tagRECT[] rects = new tagRECT[searchInside ? rectangleArray.Count : 0];
-            for (int i = 0; i < rects.Length; i++)
-            {
-                Rectangle r = (Rectangle)rectangleArray[i];
-                rects[i] = new tagRECT { left = r.Left, top = r.Top, right = r.Right, bottom = r.Bottom };
-            }
+            tagRECT[] rects = searchInside ? Barcodes.ToRects(rectangleArray) : new tagRECT[0];
             int isEmpty, color;
             using (PinnedImage pinned = new PinnedImage(ximage))
             fixed (tagRECT* pRects = rects)

@@ -31,12 +31,7 @@ namespace RalvaVio
 			int[] types = new int[pcParamArray.Count];
 			for (int i = 0; i < types.Length; i++)
 				types[i] = (int)((PcParam)pcParamArray[i]).type;
-			tagRECT[] rects = new tagRECT[rectangleArray.Count];
-			for (int i = 0; i < rects.Length; i++)
-			{
-				Rectangle r = (Rectangle)rectangleArray[i];
-				rects[i] = new tagRECT { left = r.Left, top = r.Top, right = r.Right, bottom = r.Bottom };
-			}
+			tagRECT[] rects = Barcodes.ToRects(rectangleArray);
 			ILTPCRESULT* results = null;
 			int count;
 			using (PinnedImage pinned = new PinnedImage(ximage))
