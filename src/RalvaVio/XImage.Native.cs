@@ -27,12 +27,12 @@ namespace RalvaVio
 		}
 
 		//properties
-		public virtual unsafe int Width
+		public virtual int Width
 		{
 			get { return Header.Width; }
 		}
 
-		public virtual unsafe int Height
+		public virtual int Height
 		{
 			get { return Header.Height; }
 		}
@@ -40,7 +40,7 @@ namespace RalvaVio
 		/// <summary>
 		/// Horizontal resolution in dpi.
 		/// </summary>
-		public virtual unsafe int HorizontalResolution
+		public virtual int HorizontalResolution
 		{
 			get { return Header.HorizontalResolution; }
 		}
@@ -48,7 +48,7 @@ namespace RalvaVio
 		/// <summary>
 		/// Vertical resolution in dpi.
 		/// </summary>
-		public virtual unsafe int VerticalResolution
+		public virtual int VerticalResolution
 		{
 			get { return Header.VerticalResolution; }
 		}
@@ -56,12 +56,12 @@ namespace RalvaVio
 		/// <summary>
 		/// 1 (black and white), 8 (gray or palette) or 24 (colour).
 		/// </summary>
-		public virtual unsafe int BitsPerSample
+		public virtual int BitsPerSample
 		{
 			get { return Header.BitsPerSample; }
 		}
 
-		public virtual unsafe ColorModel ColorModel
+		public virtual ColorModel ColorModel
 		{
 			get { return (ColorModel)Header.ColorModel; }
 		}
