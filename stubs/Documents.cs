@@ -27,11 +27,6 @@ internal static unsafe class Documents
         public int Pages;
     }
 
-    public class PdfFile
-    {
-        public PdfDocument Document = new PdfDocument();
-    }
-
     public static object Get(void* handle) => GCHandle.FromIntPtr((IntPtr)handle).Target;
 
     public static void* Keep(object o) => (void*)GCHandle.ToIntPtr(GCHandle.Alloc(o));
@@ -70,11 +65,11 @@ internal static unsafe class Documents
     /// A page of the image's size at its resolution: 1-bit images go in losslessly (as BMP,
     /// which PDFsharp compresses), others as JPEG at quality.
     /// </summary>
-    public static int AddPdfPage(PdfFile pdf, ILTIMAGE* img, int quality)
+    public static int AddPdfPage(PdfDocument pdf, ILTIMAGE* img, int quality)
     {
         int ret = Codecs.Encode(img, img->BitsPerSample == 1 ? Codecs.BMP : Codecs.JPEG, quality, out byte[] data);
         if (ret < 0) return ret;
-        PdfPage page = pdf.Document.AddPage();
+        PdfPage page = pdf.AddPage();
         page.Width = XUnit.FromPoint(img->Width * 72.0 / Math.Max(1, img->HorizontalResolution));
         page.Height = XUnit.FromPoint(img->Height * 72.0 / Math.Max(1, img->VerticalResolution));
         using (XImage image = XImage.FromStream(new MemoryStream(data)))

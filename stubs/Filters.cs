@@ -59,7 +59,7 @@ internal static unsafe class Filters
                     for (int sx = x0; sx < x1; sx++) sum += g[sy * src->Width + sx];
                 o[y * width + x] = (byte)(sum / ((x1 - x0) * (y1 - y0)));
             }
-        return Img.FromGray(o, width, height, src->HorizontalResolution, src->VerticalResolution, 8);
+        return Img.FromGray(o, width, height, src->HorizontalResolution, src->VerticalResolution);
     }
 
     /// <summary>

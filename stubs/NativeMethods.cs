@@ -144,7 +144,7 @@ public static unsafe partial class NativeMethods
         {
             case ILTFILTTYPE.ilt_deskew: return Img.Deliver(pOut, Filters.Deskew(pIn, ((ILTDESKEWPAR*)param)->MaxAngle));
             case ILTFILTTYPE.ILT_FILTERVERTLINES: return Img.Deliver(pOut, Filters.RemoveLines(pIn, ((ILTVERTLINESCONFIG*)param)->MinLength));
-            case ILTFILTTYPE.ILTFILT_GRAYSCALE: return Img.Deliver(pOut, Img.FromGray(Img.Gray(pIn), pIn->Width, pIn->Height, pIn->HorizontalResolution, pIn->VerticalResolution, 8));
+            case ILTFILTTYPE.ILTFILT_GRAYSCALE: return Img.Deliver(pOut, Img.FromGray(Img.Gray(pIn), pIn->Width, pIn->Height, pIn->HorizontalResolution, pIn->VerticalResolution));
             case ILTFILTTYPE.ILTFILT_BLACKBORDER: return Img.Deliver(pOut, Filters.BlackBorder(pIn));
             case ILTFILTTYPE.ILTFILT_CLEAN: return Img.Deliver(pOut, Filters.Clean(pIn, ((bn*)param)->BW));
             case ILTFILTTYPE.ILTFILT_CROP: return Img.Deliver(pOut, Filters.Crop(pIn, ((bm*)param)->MinWeight, ((bm*)param)->Crop));
@@ -241,24 +241,24 @@ public static unsafe partial class NativeMethods
         return 0;
     }
 
-    public static void* IL_PdfCreate(uint pages) => Documents.Keep(new Documents.PdfFile());
+    public static void* IL_PdfCreate(uint pages) => Documents.Keep(new PdfSharp.Pdf.PdfDocument());
 
     /// <summary>bwCompression names the lossless coding of 1-bit pages; PDFsharp picks it.</summary>
     public static int IL_PdfAddPage(void* pdf, ILTIMAGE* img, int jpegQuality, int bwCompression)
     {
-        return Documents.AddPdfPage((Documents.PdfFile)Documents.Get(pdf), img, jpegQuality);
+        return Documents.AddPdfPage((PdfSharp.Pdf.PdfDocument)Documents.Get(pdf), img, jpegQuality);
     }
 
     /// <summary>Finishes the document; *data (freed with delete) gets the file, none without pages.</summary>
     public static int IL_PdfClose(void* pdf, byte** data, int* size)
     {
         GCHandle handle = GCHandle.FromIntPtr((IntPtr)pdf);
-        var file = (Documents.PdfFile)handle.Target;
+        var document = (PdfSharp.Pdf.PdfDocument)handle.Target;
         handle.Free();
         *size = 0;
-        if (file.Document.PageCount == 0) return 0;
+        if (document.PageCount == 0) return 0;
         var ms = new System.IO.MemoryStream();
-        file.Document.Save(ms);
+        document.Save(ms);
         byte[] bytes = ms.ToArray();
         *data = (byte*)@new((uint)bytes.Length);
         Marshal.Copy(bytes, 0, (IntPtr)(*data), bytes.Length);
