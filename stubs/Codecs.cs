@@ -47,10 +47,16 @@ internal static unsafe class Codecs
         {
             data = RunOpj("opj_decompress", data, ".jp2", ".bmp", "");
             if (data == null) return NativeMethods.ERR_FORMAT;
-            found = BMP;
         }
         using (Bitmap b = new Bitmap(new MemoryStream(data)))
             *pOut = Img.FromBitmap(b);
+        if (found == PNG && data[25] == 0 && (*pOut)->BitsPerSample == 24)
+        {
+            // System.Drawing reads a gray PNG as colour
+            ILTIMAGE* rgb = *pOut;
+            *pOut = Img.FromGray(Img.Gray(rgb), rgb->Width, rgb->Height, rgb->HorizontalResolution, rgb->VerticalResolution);
+            NativeMethods.delete(rgb);
+        }
         if (found == BMP)
         {
             // System.Drawing does not read a BMP's resolution
@@ -162,16 +168,18 @@ internal static unsafe class Codecs
                 return 0;
             }
         }
-        if (info->Format == 0 || info->Format == JPEG2000) return NativeMethods.ERR_FORMAT;
+        if (info->Format == 0) return NativeMethods.ERR_FORMAT;
         if (page != 0) return NativeMethods.ERR_PAGE;
-        using (Bitmap b = new Bitmap(new MemoryStream(data)))
+        byte[] pixels = info->Format == JPEG2000 ? RunOpj("opj_decompress", data, ".jp2", ".bmp", "") : data;
+        if (pixels == null) return NativeMethods.ERR_FORMAT;
+        using (Bitmap b = new Bitmap(new MemoryStream(pixels)))
         {
             info->Width = b.Width;
             info->Height = b.Height;
             info->HorizontalResolution = info->Format == BMP ? Ppm(data, 38) : Img.Dpi(b.HorizontalResolution);
             info->VerticalResolution = info->Format == BMP ? Ppm(data, 42) : Img.Dpi(b.VerticalResolution);
             info->BitsPerSample = Image.GetPixelFormatSize(b.PixelFormat) <= 8 ? Image.GetPixelFormatSize(b.PixelFormat) : 8;
-            info->Compression = info->Format == BMP ? 0 : info->Format == PNG ? 8 : info->Format == JPEG ? 10 : 11;
+            info->Compression = info->Format == BMP ? 0 : info->Format == PNG || info->Format == JPEG2000 ? 8 : info->Format == JPEG ? 10 : 11;
             info->NumberOfPages = 1;
         }
         return 0;
@@ -228,7 +236,10 @@ internal static unsafe class Codecs
                         if (color) { pnm.WriteByte((byte)(c >> 16)); pnm.WriteByte((byte)(c >> 8)); pnm.WriteByte((byte)c); }
                         else pnm.WriteByte((byte)Img.Lum(c));
                     }
-                data = RunOpj("opj_compress", pnm.ToArray(), color ? ".ppm" : ".pgm", ".jp2", value > 1 ? "-r " + value : "");
+                // up to six resolution levels, as many as the smaller side holds
+                int levels = 1;
+                while (levels < 6 && 1 << levels <= Math.Min(p->Width, p->Height)) levels++;
+                data = RunOpj("opj_compress", pnm.ToArray(), color ? ".ppm" : ".pgm", ".jp2", "-n " + levels + (value > 1 ? " -r " + value : ""));
                 return data == null ? NativeMethods.ERR_IO : 0;
         }
         return NativeMethods.ERR_FORMAT;

@@ -62,16 +62,28 @@ internal static unsafe class Documents
     }
 
     /// <summary>
-    /// A page of the image's size at its resolution: 1-bit images go in losslessly (as BMP,
-    /// which PDFsharp compresses), others as JPEG at quality.
+    /// A page of the image's size at its resolution (96 dpi where it has none): 1-bit images go
+    /// in losslessly (as BMP, which PDFsharp compresses), others as JPEG at quality.
     /// </summary>
     public static int AddPdfPage(PdfDocument pdf, ILTIMAGE* img, int quality)
     {
-        int ret = Codecs.Encode(img, img->BitsPerSample == 1 ? Codecs.BMP : Codecs.JPEG, quality, out byte[] data);
+        // PDFsharp inverts a 1-bit BMP whose first colour is the lighter: it gets the same pixels
+        // with the two colours in the other order
+        ILTIMAGE* bw = img->BitsPerSample == 1 && Img.Extreme(img, true) == 0 ? Img.Copy(img) : null;
+        if (bw != null)
+        {
+            uint* pal = Img.Palette(bw);
+            uint first = pal[0];
+            pal[0] = pal[1];
+            pal[1] = first;
+            for (byte* b = Img.Row(bw, 0); b < Img.Row(bw, bw->Height); b++) *b = (byte)~*b;
+        }
+        int ret = Codecs.Encode(bw != null ? bw : img, img->BitsPerSample == 1 ? Codecs.BMP : Codecs.JPEG, quality, out byte[] data);
+        if (bw != null) NativeMethods.delete(bw);
         if (ret < 0) return ret;
         PdfPage page = pdf.AddPage();
-        page.Width = XUnit.FromPoint(img->Width * 72.0 / Math.Max(1, img->HorizontalResolution));
-        page.Height = XUnit.FromPoint(img->Height * 72.0 / Math.Max(1, img->VerticalResolution));
+        page.Width = XUnit.FromPoint(img->Width * 72.0 / Img.Dpi(img->HorizontalResolution));
+        page.Height = XUnit.FromPoint(img->Height * 72.0 / Img.Dpi(img->VerticalResolution));
         using (XImage image = XImage.FromStream(new MemoryStream(data)))
         using (XGraphics g = XGraphics.FromPdfPage(page))
             g.DrawImage(image, 0, 0, page.Width.Point, page.Height.Point);

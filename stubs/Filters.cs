@@ -64,12 +64,13 @@ internal static unsafe class Filters
 
     /// <summary>
     /// Turns the image clockwise by degrees about its centre into a width by height block; the
-    /// corners that come from outside the source are white.
+    /// corners that come from outside the source are white. Within 45 degrees of 90 or 270 the
+    /// two resolutions swap.
     /// </summary>
     public static ILTIMAGE* Rotate(ILTIMAGE* src, double degrees, int width, int height)
     {
         ILTIMAGE* p = Img.Like(src, width, height);
-        if (width != src->Width)
+        if (Math.Abs(degrees % 180 - 90) < 45)
         {
             p->HorizontalResolution = src->VerticalResolution;
             p->VerticalResolution = src->HorizontalResolution;

@@ -249,14 +249,14 @@ public static unsafe partial class NativeMethods
         return Documents.AddPdfPage((PdfSharp.Pdf.PdfDocument)Documents.Get(pdf), img, jpegQuality);
     }
 
-    /// <summary>Finishes the document; *data (freed with delete) gets the file, none without pages.</summary>
+    /// <summary>Finishes the document; *data (freed with delete) gets the file. No page: ERR_PAGE.</summary>
     public static int IL_PdfClose(void* pdf, byte** data, int* size)
     {
         GCHandle handle = GCHandle.FromIntPtr((IntPtr)pdf);
         var document = (PdfSharp.Pdf.PdfDocument)handle.Target;
         handle.Free();
         *size = 0;
-        if (document.PageCount == 0) return 0;
+        if (document.PageCount == 0) return ERR_PAGE;
         var ms = new System.IO.MemoryStream();
         document.Save(ms);
         byte[] bytes = ms.ToArray();

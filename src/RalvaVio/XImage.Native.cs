@@ -209,14 +209,16 @@ namespace RalvaVio
 		}
 
 		/// <summary>
-		/// The bitmap reads its pixels from a BMP in memory, which it keeps.
+		/// The bitmap reads its pixels from a BMP in memory, which it keeps, and takes the image's
+		/// resolution where the image has one.
 		/// </summary>
 		private Bitmap tryToBitmap()
 		{
 			using (EncodeBmp bmp = new EncodeBmp())
 			{
 				Bitmap bitmap = new Bitmap(new MemoryStream(trySave(bmp)));
-				bitmap.SetResolution(HorizontalResolution, VerticalResolution);
+				if (HorizontalResolution > 0 && VerticalResolution > 0)
+					bitmap.SetResolution(HorizontalResolution, VerticalResolution);
 				return bitmap;
 			}
 		}

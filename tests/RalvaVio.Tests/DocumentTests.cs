@@ -56,13 +56,15 @@ public class DocumentTests
         File.Delete(outFile);
     }
 
-    static string ImageFilter(PdfPage page)
+    static PdfDictionary Image(PdfPage page)
     {
         PdfDictionary xobjects = page.Resources.Elements.GetDictionary("/XObject");
         foreach (PdfItem item in xobjects.Elements.Values)
-            return ((PdfDictionary)((PdfSharp.Pdf.Advanced.PdfReference)item).Value).Elements["/Filter"].ToString();
+            return (PdfDictionary)((PdfSharp.Pdf.Advanced.PdfReference)item).Value;
         return null;
     }
+
+    static string ImageFilter(PdfPage page) => Image(page).Elements["/Filter"].ToString();
 
     [Fact]
     public void Pdf_writes_each_added_image_as_a_page_of_its_size()
@@ -72,7 +74,7 @@ public class DocumentTests
         using (Pdf pdf = new Pdf(ms, 3))
         {
             pdf.Add(photo);
-            pdf.Add(bw);
+            pdf.Add(new XImage(bw.Save(new EncodeTiff())));   // white first in its palette, as fax TIFFs load
             pdf.JpegQuality = 20;
             pdf.Add(new GrayscaleConvertor().Process(photo));
         }
@@ -84,8 +86,15 @@ public class DocumentTests
         Assert.Equal(288, doc.Pages[1].Height.Point, 3);
         Assert.Contains("DCTDecode", ImageFilter(doc.Pages[0]));
         Assert.DoesNotContain("DCTDecode", ImageFilter(doc.Pages[1]));
+        PdfDictionary ink = Image(doc.Pages[1]);
+        Assert.Equal("/DeviceGray", ink.Elements["/ColorSpace"].ToString());
+        Assert.Null(ink.Elements["/Decode"]);
+        Assert.True(ink.Stream.TryUnfilter());
+        Assert.Equal(0xFF, ink.Stream.Value[0]);                // white paper: 1
+        Assert.Equal(0x00, ink.Stream.Value[100 * 25 + 3]);     // the bar's pixels 24 to 31: 0
         Assert.Contains("DCTDecode", ImageFilter(doc.Pages[2]));
 
+        Assert.Throws<ImagingException>(() => { using (new Pdf(new MemoryStream(), 0)) { } });
         string file = Path.GetTempFileName();
         using (PdfA pdfa = new PdfA(file, 1))
             pdfa.Add(bw);

@@ -69,6 +69,12 @@ public class FilterTests
             Assert.Equal(6, Pages.Dark(r180, new Rectangle(27, 18, 3, 2)));
             Assert.Equal(6, Pages.Dark(r270, new Rectangle(0, 27, 2, 3)));
         }
+        foreach (int bits in new[] { 1, 8, 24 })
+        {
+            XImage square = new Rotate { Angle = 270 }.Process(new XImage(20, 20, 200, 100, bits, bits == 24 ? ColorModel.Rgb : ColorModel.Palette));
+            Assert.Equal(100, square.HorizontalResolution);
+            Assert.Equal(200, square.VerticalResolution);
+        }
         XImage line = Pages.Bw(Pages.Draw(61, 61, g => g.FillRectangle(Brushes.Black, 0, 30, 61, 1)));
         XImage turned = new Rotate { Angle = 30 }.Process(line);
         Assert.Equal(new Size(61, 61), turned.Size);

@@ -24,6 +24,11 @@ public class ImageTests
         byte[] png = ColoursPng();
         string file = Path.GetTempFileName();
         File.WriteAllBytes(file, png);
+        // a gray PNG (colour type 0, 4 x 1: 0, 85, 170, 255), as scanners write them
+        XImage gray = new XImage(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAABCAAAAADcV1ARAAAADUlEQVR42mNgCF31HwADVwH/8jhg/wAAAABJRU5ErkJggg=="));
+        Assert.Equal(8, gray.BitsPerSample);
+        Assert.Equal(ColorModel.Palette, gray.ColorModel);
+        Assert.Equal(new[] { 0, 85, 170, 255 }, Pages.Pixels(gray).Select(c => (int)c.G));
         foreach (XImage x in new[] { new XImage(file), new XImage(new MemoryStream(png)), new XImage(png), new XImage(new MemoryStream(png), 3) })
         {
             Assert.Equal(new Size(64, 48), x.Size);
@@ -85,6 +90,10 @@ public class ImageTests
     {
         XImage x = new XImage(Colours());
         Assert.Equal(300, x.HorizontalResolution);
+        XImage zero = new XImage(new Bitmap(50, 40));   // 0 x 0 dpi under Mono
+        XImage saved = new XImage(zero.Save(new EncodePng()));
+        Assert.Equal(new Size(50, 40), saved.Size);
+        Assert.Equal(zero.HorizontalResolution > 0 ? zero.HorizontalResolution : 96, saved.HorizontalResolution);
         GCHandle pin = GCHandle.Alloc(x.InternalData, GCHandleType.Pinned);
         try
         {
@@ -121,6 +130,10 @@ public class ImageTests
         Assert.Equal(5, new ImageInfo(tiff, 0, true).NumberOfPages);
         Assert.Throws<ImagingException>(() => new ImageInfo(tiff, 3));
         File.Delete(file);
+        ImageInfo jp2 = new ImageInfo(new XImage(Colours()).Save(new EncodeJpeg2000(1)));
+        Assert.Equal(new Size(64, 48), jp2.Size);
+        Assert.Equal(8, jp2.BitsPerSample);
+        Assert.Equal(1, jp2.NumberOfPages);
     }
 
     [Fact]
@@ -144,12 +157,12 @@ public class ImageTests
     [Fact]
     public void Lossless_formats_load_back_the_same_pixels()
     {
-        XImage colour = new XImage(Colours());
+        XImage colour = new XImage(Colours()), small = colour.Clone(24, 16, 16, 16);
         XImage bw = Pages.Bw(Pages.Draw(50, 20, g => g.FillRectangle(Brushes.Black, 5, 5, 13, 7)));
         EncodeTiff fax3 = new EncodeTiff { CompressionType = EncodeTiff.Compression.CompressionFax32 };
         EncodeTiff fax31 = new EncodeTiff { CompressionType = EncodeTiff.Compression.CompressionFax31 };
         foreach (var (image, format, id) in new (XImage, EncodeFormat, int)[] {
-            (colour, new EncodeBmp(), 0), (colour, new EncodePng(), 0), (colour, new EncodeDib(), 6), (colour, new EncodeJpeg2000(1), 0),
+            (colour, new EncodeBmp(), 0), (colour, new EncodePng(), 0), (colour, new EncodeDib(), 6), (colour, new EncodeJpeg2000(1), 0), (small, new EncodeJpeg2000(1), 0),
             (bw, new EncodeBmp(), 0), (bw, new EncodePng(), 0), (bw, new EncodeTiff(), 0), (bw, fax3, 0), (bw, fax31, 0) })
         {
             MemoryStream ms = new MemoryStream();
@@ -158,8 +171,8 @@ public class ImageTests
             ms.Position = 0;
             XImage back = id == 0 ? new XImage(ms) : new XImage(ms, id);
             Assert.Equal(image.Size, back.Size);
-            if (!(format is EncodeJpeg2000))   // the stand-in's JPEG 2000 files carry no resolution
-                Assert.Equal(image.HorizontalResolution, back.HorizontalResolution);
+            // the stand-in's JPEG 2000 files carry no resolution and load at 96 dpi
+            Assert.Equal(format is EncodeJpeg2000 ? 96 : image.HorizontalResolution, back.HorizontalResolution);
             Assert.Equal(Pages.Pixels(image).Select(c => c.ToArgb()), Pages.Pixels(back).Select(c => c.ToArgb()));
         }
         Assert.Equal("FAX3", new ImageInfo(bw.Save(fax3)).CompressionDescriptor);
