@@ -89,7 +89,7 @@ public class DocumentTests
         PdfDictionary ink = Image(doc.Pages[1]);
         Assert.Equal("/DeviceGray", ink.Elements["/ColorSpace"].ToString());
         Assert.Null(ink.Elements["/Decode"]);
-        Assert.True(ink.Stream.TryUnfilter());
+        Assert.True(ink.Stream.TryUncompress());
         Assert.Equal(0xFF, ink.Stream.Value[0]);                // white paper: 1
         Assert.Equal(0x00, ink.Stream.Value[100 * 25 + 3]);     // the bar's pixels 24 to 31: 0
         Assert.Contains("DCTDecode", ImageFilter(doc.Pages[2]));
