@@ -7,18 +7,25 @@ namespace RalvaVio
 	public class ImagingException : Exception
 	{	
 		/// <summary>
-		/// Zero means no numeric code was supplied, as in the string-only and deserializing
-		/// constructors.
+		/// Zero means no numeric code was supplied, as in the string-only constructors.
 		/// </summary>
 		private int m_iErrorCode;
 
 		/// <summary>
-		/// The code field is not read back from the serialization info, so ErrorCode is always zero
-		/// after deserializing.
+		/// Reads back the code that GetObjectData writes.
 		/// </summary>
 		protected ImagingException(SerializationInfo si ,StreamingContext sc):base(si,sc)
 		{
-			m_iErrorCode = 0;
+			m_iErrorCode = si.GetInt32("ErrorCode");
+		}
+
+		/// <summary>
+		/// Writes the code beside the base data, so it crosses serialization and application domains.
+		/// </summary>
+		public override void GetObjectData(SerializationInfo si, StreamingContext sc)
+		{
+			base.GetObjectData(si, sc);
+			si.AddValue("ErrorCode", m_iErrorCode);
 		}
 
 		/// <summary>

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization.Formatters.Binary;
 using RalvaVio;
 using Xunit;
 
@@ -64,9 +65,15 @@ public class ImageTests
     [Fact]
     public void Undecodable_bytes_and_a_wrong_format_id_raise_ImagingException()
     {
-        Assert.NotEqual(0, Assert.Throws<ImagingException>(() => new XImage(new byte[100])).ErrorCode);
+        ImagingException e = Assert.Throws<ImagingException>(() => new XImage(new byte[100]));
+        Assert.NotEqual(0, e.ErrorCode);
         Assert.NotEqual(0, Assert.Throws<ImagingException>(() => new XImage(new MemoryStream(Pages.Png(Colours())), 4)).ErrorCode);
         Assert.Throws<ImagingException>(() => new ImageInfo(new byte[100]));
+        // the code survives serialization, as when the exception leaves another application domain
+        MemoryStream serialized = new MemoryStream();
+        new BinaryFormatter().Serialize(serialized, e);
+        serialized.Position = 0;
+        Assert.Equal(e.ErrorCode, ((ImagingException)new BinaryFormatter().Deserialize(serialized)).ErrorCode);
     }
 
     [Fact]
