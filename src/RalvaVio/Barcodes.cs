@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Collections.Generic;
 using System.Collections;
-using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 
 
@@ -169,9 +168,7 @@ namespace RalvaVio
             /// <summary> Property controls horizontal 1st of barcode search</summary>
             unsafe public bool Horizontal1st
             {
-                [return: MarshalAs(UnmanagedType.U1)]
                 get { return (*(Int32*)(pbcGeneralParam) == 1); }
-                [param: MarshalAs(UnmanagedType.U1)]
                 set { *(Int32*)pbcGeneralParam = (Int32)(value ? 1 : 0); }
             }
 
@@ -183,7 +180,7 @@ namespace RalvaVio
             }
 
             [HandleProcessCorruptedStateExceptions()]
-            protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+            protected virtual void Dispose(bool disposing)
             {
                 // Both branches free the block; only the disposing path also suppresses
                 // finalization.
@@ -282,7 +279,7 @@ namespace RalvaVio
         }
 
         /// <summary> Property controls bar search options (full page or bar only)</summary>		
-        public bool SearchInside { [return: MarshalAs(UnmanagedType.U1)] get { return (searchInside); } [param: MarshalAs(UnmanagedType.U1)] set { searchInside = value; } }
+        public bool SearchInside { get { return (searchInside); } set { searchInside = value; } }
 
         /// <summary> function controls scanning zone</summary>
         /// <param name="rectangle">the rectangular region within the image in which the barcode will be searched </param>

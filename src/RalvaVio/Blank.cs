@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Collections;
-using System.Runtime.InteropServices;
 
 namespace RalvaVio
 {
@@ -37,7 +36,7 @@ namespace RalvaVio
             }
 
         /// <summary> Property controls the blank search options (full page or image only)</summary>		
-        public bool SearchInside { [return: MarshalAs(UnmanagedType.U1)] get { return (searchInside); } [param: MarshalAs(UnmanagedType.U1)] set { searchInside = value; } }
+        public bool SearchInside { get { return (searchInside); } set { searchInside = value; } }
 
 
         // <summary> Property controalong blank recognizing parameter</summary>		
@@ -50,12 +49,11 @@ namespace RalvaVio
         public Int32 GridSize { get { return (m_nGridSize); } set { m_nGridSize = value; } }
 
         // <summary> Property controalong blank recognizing parameter</summary>		
-        public bool Snakes { [return: MarshalAs(UnmanagedType.U1)] get { return (m_bSnakes); } [param: MarshalAs(UnmanagedType.U1)] set { m_bSnakes = value; } }
+        public bool Snakes { get { return (m_bSnakes); } set { m_bSnakes = value; } }
 
         /// <summary> Property returns blank image</summary>
         public bool IsEmpty
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get { return (m_isEmpty); }
         }
 

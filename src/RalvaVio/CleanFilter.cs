@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 
 namespace RalvaVio;
 
@@ -85,9 +84,9 @@ public class CleanFilter : Filter, IDisposable
 	}
 
 	[HandleProcessCorruptedStateExceptions]
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	protected virtual void Dispose(bool disposing)
 	{
-		if (A_0)
+		if (disposing)
 		{
 			FreeParam();
 			GC.SuppressFinalize(this);
@@ -100,7 +99,7 @@ public class CleanFilter : Filter, IDisposable
 
 	public void Dispose()
 	{
-		this.Dispose(A_0: true);
+		Dispose(true);
 		GC.SuppressFinalize(this);
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 
 namespace RalvaVio;
 
@@ -78,9 +77,9 @@ public class CropFilter : Filter, IDisposable
 	}
 
 	[HandleProcessCorruptedStateExceptions]
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	protected virtual void Dispose(bool disposing)
 	{
-		if (A_0)
+		if (disposing)
 		{
 			FreeParam();
 			GC.SuppressFinalize(this);
@@ -93,7 +92,7 @@ public class CropFilter : Filter, IDisposable
 
 	public void Dispose()
 	{
-		this.Dispose(A_0: true);
+		Dispose(true);
 		GC.SuppressFinalize(this);
 	}
 }

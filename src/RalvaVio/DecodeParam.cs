@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 
 namespace RalvaVio;
 
@@ -64,9 +63,9 @@ public partial class DecodeParam:IDisposable
 	}
 
 	[HandleProcessCorruptedStateExceptions]
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	protected virtual void Dispose(bool disposing)
 	{
-		if (A_0)
+		if (disposing)
 		{
 			FreeParam();
 			GC.SuppressFinalize(this);
@@ -79,7 +78,7 @@ public partial class DecodeParam:IDisposable
 
 	public void Dispose()
 	{
-		this.Dispose(A_0: true);
+		Dispose(true);
 		GC.SuppressFinalize(this);
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 
 namespace RalvaVio;
 
@@ -68,9 +67,9 @@ public class Deskew : Filter, IDisposable
 	}
 
 	[HandleProcessCorruptedStateExceptions]
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	protected virtual void Dispose(bool disposing)
 	{
-		if (A_0)
+		if (disposing)
 		{
 			FreeParam();
 			GC.SuppressFinalize(this);
@@ -83,7 +82,7 @@ public class Deskew : Filter, IDisposable
 
 	public void Dispose()
 	{
-		this.Dispose(A_0: true);
+		Dispose(true);
 		GC.SuppressFinalize(this);
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 
 namespace RalvaVio;
 
@@ -47,9 +46,9 @@ public abstract class EncodeFormat : IDisposable
 	}
 
 	[HandleProcessCorruptedStateExceptions]
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	protected virtual void Dispose(bool disposing)
 	{
-		if (A_0)
+		if (disposing)
 		{
 			FreeParam();
 			GC.SuppressFinalize(this);
@@ -62,7 +61,7 @@ public abstract class EncodeFormat : IDisposable
 
 	public void Dispose()
 	{
-		this.Dispose(A_0: true);
+		Dispose(true);
 		GC.SuppressFinalize(this);
 	}
 }
