@@ -160,7 +160,7 @@ namespace RalvaVio
             {
                 if (pbcGeneralParam != null)
             {
-                    NativeMethods.delete((void*)pbcGeneralParam);
+                    NativeMethods.delete(pbcGeneralParam);
                     pbcGeneralParam = null;
                 }
             }
@@ -169,7 +169,7 @@ namespace RalvaVio
             unsafe public bool Horizontal1st
             {
                 get { return (*(Int32*)(pbcGeneralParam) == 1); }
-                set { *(Int32*)pbcGeneralParam = (Int32)(value ? 1 : 0); }
+                set { *(Int32*)pbcGeneralParam = value ? 1 : 0; }
             }
 
             

@@ -23,10 +23,9 @@ public class BlackBorderFilter : Filter, IDisposable
 
 	private unsafe void FreeParam()
 	{
-		ILTBBPAR* ptr = param;
-		if (ptr != null)
+		if (param != null)
 		{
-			NativeMethods.delete(ptr);
+			NativeMethods.delete(param);
 			param = null;
 		}
 	}

@@ -41,10 +41,9 @@ public class CleanFilter : Filter, IDisposable
 
 	private unsafe void FreeParam()
 	{
-		bn* ptr = param;
-		if (ptr != null)
+		if (param != null)
 		{
-			NativeMethods.delete(ptr);
+			NativeMethods.delete(param);
 			param = null;
 		}
 	}

@@ -39,16 +39,14 @@ public class CropFilter : Filter, IDisposable
 	/// </summary>
 	private unsafe void FreeParam()
 	{
-		bm* ptr = param;
-		if (ptr != null)
+		if (param != null)
 		{
-			NativeMethods.delete(ptr);
+			NativeMethods.delete(param);
 			param = null;
 		}
-		tagRECT* ptr2 = rcCrop;
-		if (ptr2 != null)
+		if (rcCrop != null)
 		{
-			NativeMethods.delete(ptr2);
+			NativeMethods.delete(rcCrop);
 			rcCrop = null;
 		}
 	}

@@ -14,8 +14,7 @@ public partial class DecodeParam:IDisposable
 		initParam();
 		// Pages above 65534 are stored as 65534 so the value fits the 16-bit field, e.g. 70000
 		// becomes 65534.
-		int num = ((page < 65534) ? page : 65534);
-		*(ushort*)param = (ushort)num;
+		*(ushort*)param = (ushort)((page < 65534) ? page : 65534);
 	}
 
 	public DecodeParam()
@@ -32,8 +31,7 @@ public partial class DecodeParam:IDisposable
 		set
 		{
 			// Same clamp as the constructor.
-			int num = ((value < 65534) ? value : 65534);
-			*(ushort*)param = (ushort)num;
+			*(ushort*)param = (ushort)((value < 65534) ? value : 65534);
 		}
 	}
 
@@ -47,19 +45,17 @@ public partial class DecodeParam:IDisposable
 
 	private unsafe void FreeParam()
 	{
-		ILTDECODINGPAR* ptr = param;
 		// Nulling after delete makes a second Dispose a no-op.
-		if (ptr != null)
+		if (param != null)
 		{
-			NativeMethods.delete(ptr);
+			NativeMethods.delete(param);
 			param = null;
 		}
 	}
 
 	private unsafe void SetPageNum(int page)
 	{
-		int num = ((page < 65534) ? page : 65534);
-		*(ushort*)param = (ushort)num;
+		*(ushort*)param = (ushort)((page < 65534) ? page : 65534);
 	}
 
 	[HandleProcessCorruptedStateExceptions]

@@ -24,10 +24,9 @@ public class Deskew : Filter, IDisposable
 
 	private unsafe void FreeParam()
 	{
-		ILTDESKEWPAR* ptr = param;
-		if (ptr != null)
+		if (param != null)
 		{
-			NativeMethods.delete(ptr);
+			NativeMethods.delete(param);
 			param = null;
 		}
 	}

@@ -36,11 +36,10 @@ public abstract class EncodeFormat : IDisposable
 
 	private unsafe void FreeParam()
 	{
-		ILTENCODINGPAR* ptr = param;
 		// The null check and reset let Dispose run more than once without a double delete.
-		if (ptr != null)
+		if (param != null)
 		{
-			NativeMethods.delete(ptr);
+			NativeMethods.delete(param);
 			param = null;
 		}
 	}

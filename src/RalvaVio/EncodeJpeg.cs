@@ -24,7 +24,7 @@ namespace RalvaVio
             {
                         // Reads the first int of the shared native parameter block that the base
                         // class owns.
-                        return (int)*(int*)Parameter;
+                        return *(int*)Parameter;
             }
             set 
             {

@@ -42,7 +42,7 @@ namespace RalvaVio
         {
             get 
             {
-                return (int)*(int*)Parameter;
+                return *(int*)Parameter;
             }
             set 
             {

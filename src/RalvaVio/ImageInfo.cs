@@ -355,8 +355,7 @@ namespace RalvaVio
 			get 
 			{
 				// Built on every read from the stored width and height; it is not cached.
-				Size retSize= new Size( width, height );
-				return retSize;
+				return new Size( width, height );
 			}
 		}
 

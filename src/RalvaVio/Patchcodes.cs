@@ -334,7 +334,7 @@ namespace RalvaVio
 					NativeMethods.delete(pPcGeneralParam);
 					// The pointer is reset to null, so later calls to releaseParameters do nothing
 					// and the block is never freed twice.
-					pPcGeneralParam = (_TPATCHCODEGENERALPARAMS*)0;
+					pPcGeneralParam = null;
 				}
 			}
 

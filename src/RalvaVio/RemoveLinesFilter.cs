@@ -89,22 +89,16 @@ namespace RalvaVio
             {
                 unsafe
                 {
-                    IntPtr e;
-                    int h;
-                    e = (IntPtr)param;
                     // MinLength is kept in the first int of the native config block that param
                     // points to.
-                    h = (*((int*)e));
-                    return h;
+                    return *(int*)param;
                 }
             }
             set
             {
                 unsafe
                 {
-                    IntPtr e;
-                    e = (IntPtr)param;
-                    (*((int*)e)) = value;
+                    *(int*)param = value;
                 }
             }
         } // MinLength
@@ -114,16 +108,13 @@ namespace RalvaVio
 
         private protected override unsafe int processIntern(ILTIMAGE** pOutImage, ILTIMAGE* pInpImage)
         {
-            int x, h;
             // param carries MinLength to the native filter.
-            x = NativeMethods.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ILT_FILTERVERTLINES, param);
+            int result = NativeMethods.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ILT_FILTERVERTLINES, param);
             // Only out-of-memory is translated; every other native result, including success, is
             // returned unchanged.
-            if (x == ILT_NO_MEMORY)
-                h = IL_ERR_NO_MEMORY;
-            else
-                h = x;
-            return h;
+            if (result == ILT_NO_MEMORY)
+                return IL_ERR_NO_MEMORY;
+            return result;
         }
 
         #endregion

@@ -39,10 +39,9 @@ public class Segmentation : Filter, IDisposable
 
 	private unsafe void FreeParam()
 	{
-		ILTSEGPAR* ptr = param;
-		if (ptr != null)
+		if (param != null)
 		{
-			NativeMethods.delete(ptr);
+			NativeMethods.delete(param);
 			param = null;
 		}
 	}

@@ -22,10 +22,9 @@ namespace RalvaVio
 
         private unsafe void adm()
         {
-            ILTDRAWOPTIONS* ptr = this.pDrawOptions;
-            if (ptr != null)
+            if (this.pDrawOptions != null)
             {
-                NativeMethods.delete((void*)ptr);
+                NativeMethods.delete(this.pDrawOptions);
                 // Clearing the pointer makes a second Dispose a no-op instead of freeing the block
                 // twice.
                 this.pDrawOptions = null;
@@ -63,16 +62,15 @@ namespace RalvaVio
         {
             get
             {
-                ILTANGLE iltangle = this.iltAngle;
-                if (iltangle == ILTANGLE.Angle90)
+                if (this.iltAngle == ILTANGLE.Angle90)
                 {
                     return 90;
                 }
-                if (iltangle == ILTANGLE.Angle180)
+                if (this.iltAngle == ILTANGLE.Angle180)
                 {
                     return 180;
                 }
-                if (iltangle != ILTANGLE.Angle270)
+                if (this.iltAngle != ILTANGLE.Angle270)
                 {
                     return 0;
                 }

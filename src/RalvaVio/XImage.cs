@@ -43,16 +43,14 @@ namespace RalvaVio
 		{						
 			try
 			{
-                ILTIMAGE* p = (ILTIMAGE*)pImage.ToPointer();				
-                SetImageBuffer(p, nSize);                
+                SetImageBuffer((ILTIMAGE*)pImage.ToPointer(), nSize);                
 			}	
 			catch (OutOfMemoryException)
 			{
 				// one more try
 				GC.Collect();
 				GC.WaitForPendingFinalizers();
-                ILTIMAGE* p = (ILTIMAGE*)pImage.ToPointer();
-                SetImageBuffer(p, nSize);
+                SetImageBuffer((ILTIMAGE*)pImage.ToPointer(), nSize);
 			}	
             
 		}
@@ -62,16 +60,14 @@ namespace RalvaVio
 
             try
             {
-                ILTIMAGE* p = (ILTIMAGE*)pImage.ToPointer();
-                SetImageBuffer(p);
+                SetImageBuffer((ILTIMAGE*)pImage.ToPointer());
             }
             catch (OutOfMemoryException)
             {
                 // one more try
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
-                ILTIMAGE* p = (ILTIMAGE*)pImage.ToPointer();
-                SetImageBuffer(p);
+                SetImageBuffer((ILTIMAGE*)pImage.ToPointer());
             }
 
         }
@@ -341,8 +337,7 @@ namespace RalvaVio
 		{
 			get
 			{
-                Size size = new Size(Width, Height);
-                return size;
+                return new Size(Width, Height);
 			}
 		}	
 		
@@ -383,7 +378,7 @@ namespace RalvaVio
             }
             if (iRetVal < 0)
             {                
-                throw new ImagingException((int)iRetVal);
+                throw new ImagingException(iRetVal);
             }
            
             // Zero and positive values pass through unchanged.

@@ -119,7 +119,7 @@ namespace RalvaVio
 				ulong width2 = ((ulong)ximage.Width * zoomX) / zoomDivX;
 				ulong height2= ((ulong)ximage.Height * zoomY) / zoomDivY;
 				// A result that does not fit in uint leaves the target uncreated and returns null.
-				if (width2 > (ulong)UInt32.MaxValue || height2 > (ulong)UInt32.MaxValue)
+				if (width2 > UInt32.MaxValue || height2 > UInt32.MaxValue)
 					return null;
 
 				width = (uint)width2;
@@ -303,11 +303,9 @@ namespace RalvaVio
 			if (iAngle < 0)
 				iAngle+=360;
 
-			int angle = iAngle;
-
 			// Angles within 45 degrees of 90 or 270 swap width and height and also the two
 			// resolutions; for example, 100 swaps and 30 does not.
-			if( Math.Abs(angle-90) >= 45 && Math.Abs(angle-270) >= 45) 
+			if( Math.Abs(iAngle-90) >= 45 && Math.Abs(iAngle-270) >= 45) 
 				return new XImage(ximage.Width, ximage.Height, ximage.HorizontalResolution, ximage.VerticalResolution, ximage.BitsPerSample, ximage.ColorModel );
 			else
 				return new XImage(ximage.Height, ximage.Width, ximage.VerticalResolution, ximage.HorizontalResolution, ximage.BitsPerSample, ximage.ColorModel );
