@@ -142,12 +142,12 @@ public static unsafe partial class NativeMethods
     {
         switch (type)
         {
-            case ILTFILTTYPE.ilt_deskew: return Img.Deliver(pOut, Filters.Deskew(pIn, ((ILTDESKEWPAR*)param)->MaxAngle));
+            case ILTFILTTYPE.ILTFILT_DESKEW: return Img.Deliver(pOut, Filters.Deskew(pIn, ((ILTDESKEWPAR*)param)->MaxAngle));
             case ILTFILTTYPE.ILT_FILTERVERTLINES: return Img.Deliver(pOut, Filters.RemoveLines(pIn, ((ILTVERTLINESCONFIG*)param)->MinLength));
             case ILTFILTTYPE.ILTFILT_GRAYSCALE: return Img.Deliver(pOut, Img.FromGray(Img.Gray(pIn), pIn->Width, pIn->Height, pIn->HorizontalResolution, pIn->VerticalResolution));
             case ILTFILTTYPE.ILTFILT_BLACKBORDER: return Img.Deliver(pOut, Filters.BlackBorder(pIn));
-            case ILTFILTTYPE.ILTFILT_CLEAN: return Img.Deliver(pOut, Filters.Clean(pIn, ((bn*)param)->BW));
-            case ILTFILTTYPE.ILTFILT_CROP: return Img.Deliver(pOut, Filters.Crop(pIn, ((bm*)param)->MinWeight, ((bm*)param)->Crop));
+            case ILTFILTTYPE.ILTFILT_CLEAN: return Img.Deliver(pOut, Filters.Clean(pIn, ((ILTCLEANPAR*)param)->BW));
+            case ILTFILTTYPE.ILTFILT_CROP: return Img.Deliver(pOut, Filters.Crop(pIn, ((ILTCROPPAR*)param)->MinWeight, ((ILTCROPPAR*)param)->Crop));
             case ILTFILTTYPE.ILTFILT_SEGMENTATION: return Img.Deliver(pOut, Filters.Segment(pIn, ((ILTSEGPAR*)param)->Method));
         }
         return ERR_PARAM;

@@ -32,9 +32,9 @@ public struct ILTVERTLINESCONFIG { public int MinLength; }
 
 public struct ILTBBPAR { public int Reserved; }
 
-public struct bn { public int BW; }
+public struct ILTCLEANPAR { public int BW; }
 
-public unsafe struct bm { public int MinWeight; public tagRECT* Crop; }
+public unsafe struct ILTCROPPAR { public int MinWeight; public tagRECT* Crop; }
 
 public struct tagRECT { public int left, top, right, bottom; }
 
@@ -44,7 +44,7 @@ public struct ILTDRAWOPTIONS { public int ScaleBinaryToGray; }
 
 public enum ILTANGLE { Angle0 = 0, Angle90 = 1, Angle180 = 2, Angle270 = 3 }
 
-public enum ILTFILTTYPE { ilt_deskew, ILT_FILTERVERTLINES, ILTFILT_GRAYSCALE, ILTFILT_BLACKBORDER, ILTFILT_CLEAN, ILTFILT_CROP, ILTFILT_SEGMENTATION }
+public enum ILTFILTTYPE { ILTFILT_DESKEW, ILT_FILTERVERTLINES, ILTFILT_GRAYSCALE, ILTFILT_BLACKBORDER, ILTFILT_CLEAN, ILTFILT_CROP, ILTFILT_SEGMENTATION }
 
 public struct _TBARCODEGENERALPARAMS { public int Horizontal1st; public int Orientation; }
 

@@ -22,14 +22,14 @@ public class CleanFilter : Filter, IDisposable
 		FilterBWWhiteBlack = 2
 	}
 
-	private unsafe bn* param;
+	private unsafe ILTCLEANPAR* param;
 
 	/// <summary>
 	/// Allocates the native clean settings; BW starts at FilterBWBlack.
 	/// </summary>
 	public unsafe CleanFilter()
 	{
-		param = (bn*)NativeMethods.@new((uint)sizeof(bn));
+		param = (ILTCLEANPAR*)NativeMethods.@new((uint)sizeof(ILTCLEANPAR));
 		BW = FilterBW.FilterBWBlack;
 	}
 

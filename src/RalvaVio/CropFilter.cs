@@ -12,7 +12,7 @@ public class CropFilter : Filter, IDisposable
 		AutoDetect = 2
 	}
 
-	private unsafe bm* param;
+	private unsafe ILTCROPPAR* param;
 
 	private unsafe tagRECT* rcCrop;
 
@@ -22,7 +22,7 @@ public class CropFilter : Filter, IDisposable
 	/// </summary>
 	public unsafe CropFilter()
 	{
-		param = (bm*)NativeMethods.@new((uint)sizeof(bm));
+		param = (ILTCROPPAR*)NativeMethods.@new((uint)sizeof(ILTCROPPAR));
 		rcCrop = (tagRECT*)NativeMethods.@new((uint)sizeof(tagRECT));
 		param->Crop = rcCrop;
 		MinWeight = 1;

@@ -51,7 +51,7 @@ public class Deskew : Filter, IDisposable
 	/// </summary>
 	private protected override unsafe int processIntern(ILTIMAGE** pOutImage, ILTIMAGE* pInpImage)
 	{
-		return NativeMethods.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ilt_deskew, param);
+		return NativeMethods.IL_FilterEx(pOutImage, pInpImage, ILTFILTTYPE.ILTFILT_DESKEW, param);
 	}
 
 	private protected override XImage createEmptyTarget(XImage ximage)

@@ -10,7 +10,7 @@ namespace RalvaVio
         {
             if (disposing)
             {
-                this.adm();
+                this.FreeDrawOptions();
             }
         }
 
@@ -20,7 +20,7 @@ namespace RalvaVio
             GC.SuppressFinalize(this);
         }
 
-        private unsafe void adm()
+        private unsafe void FreeDrawOptions()
         {
             if (this.pDrawOptions != null)
             {

@@ -72,18 +72,18 @@ namespace RalvaVio
 
         }
 
-        public XImage(byte[] buffer, int width, int weight, int horizontalRes, int verticalRes, RawFormat rawFormat)
+        public XImage(byte[] buffer, int width, int height, int horizontalRes, int verticalRes, RawFormat rawFormat)
 		{
 			try
 			{
-                tryXImage(buffer, width, weight, horizontalRes, verticalRes, rawFormat);
+                tryXImage(buffer, width, height, horizontalRes, verticalRes, rawFormat);
 			}	
 			catch (OutOfMemoryException)
 			{
 				// one more try
 				GC.Collect();
 				GC.WaitForPendingFinalizers();
-                tryXImage(buffer, width, weight, horizontalRes, verticalRes, rawFormat);
+                tryXImage(buffer, width, height, horizontalRes, verticalRes, rawFormat);
 			}			
 		}
 		
